@@ -94,7 +94,6 @@ namespace NSGetDirectory
             {
                 return LocalAppData();
             }
-            // Resolves to the roaming ApplicationData folder, not CommonApplicationData.
             return CommonAppData();
         }
         public static string LocalAppData()
@@ -105,15 +104,14 @@ namespace NSGetDirectory
         }
         public static string CommonAppData()
         {
-            string dirDefault = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string dirDefault = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             dirDefault += @"\Contoso\" + Product(null);
             return dirDefault;
         }
         public static string Share()
         {
-            // ClientComputerName(null) always resets to this machine's name, so a name set earlier
-            // is not used. Example: "\\MILL01\ProtoTRAK-Share".
-            string shareDefault = @"\\" + ClientComputerName(null) + @"\ProtoTRAK-Share";
+            // Built on the stored client computer name. Example: "\\MILL01\ProtoTRAK-Share".
+            string shareDefault = @"\\" + computerName + @"\ProtoTRAK-Share";
             return shareDefault;
         }
 

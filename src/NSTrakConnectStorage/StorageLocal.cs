@@ -88,9 +88,6 @@ namespace NSTrakConnectStorage
         {
             String storagePath = StoragePath + "/" + guid;
             String tempPath = Path.GetTempPath() + "TrakConnect\\";
-            // Only the top temp folder is created. With useFullPath, any subfolders in filePath
-            // must already exist.
-            NSGetDirectory.GetDirectory.MakeDirectory(tempPath);
 
             if (useFullPath)
             {
@@ -101,9 +98,10 @@ namespace NSTrakConnectStorage
                 tempPath += Path.GetFileName(filePath);
             }
 
-            // No overwrite: this throws if the temp copy already exists, e.g. after a second
-            // GetFile for the same name before ClearTempStorage.
-            File.Copy(storagePath, tempPath);
+            // Creates the folder the copy goes into, subfolders of filePath included, and
+            // overwrites an earlier copy, as the cloud GetFile does.
+            NSGetDirectory.GetDirectory.MakeDirectory(Path.GetDirectoryName(tempPath));
+            File.Copy(storagePath, tempPath, true);
 
             return filePath;
         }
@@ -141,14 +139,21 @@ namespace NSTrakConnectStorage
 
         public static void GetObjectListWithAllVersions()
         {
-
+            foreach (FileInfo file in new DirectoryInfo(StoragePath).GetFiles())
+            {
+                Console.WriteLine("key = {0} size = {1}", file.Name, file.Length);
+            }
         }
 
 
 
         public static void GetAllObjectVersions(String guid)
         {
-
+            // A local file has no version id, so only its name and last-modified time are listed.
+            foreach (FileInfo file in new DirectoryInfo(StoragePath).GetFiles(guid + "*"))
+            {
+                Console.WriteLine("Key: {0}, Modified: {1}", file.Name, file.LastWriteTime);
+            }
         }
 
         public static Boolean IsFileExists(String guid)
@@ -189,7 +194,9 @@ namespace NSTrakConnectStorage
 
         public static Byte[] ReadFromBucket(String guid)
         {
-            return null;
+            String filePath = StoragePath + "/" + guid;
+            Byte[] bytes = File.ReadAllBytes(filePath);
+            return bytes;
         }
     }
 }
