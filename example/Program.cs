@@ -35,7 +35,7 @@ namespace Example
             Storage.GetObjectListWithAllVersions();
             Console.WriteLine("Versions of {0}:", guids[0]);
             Storage.GetAllObjectVersions(guids[0]);
-            Console.WriteLine("GetFile gave {0} in {1}", Storage.GetFile(args[2], guids[0]), Storage.GetTempStoragePath());
+            Console.WriteLine("GetFile gave {0}", Storage.GetFile(args[2], guids[0]));
 
             foreach (String guid in guids)
             {

@@ -94,6 +94,7 @@ namespace Tests
             Storage.CopyFile(guid, newGuid);
             Assert.Equal("G01 X2", Storage.ReadTextFromBucket(newGuid));
             Assert.True(Storage.IsFileExists(guid));
+            Assert.ThrowsAny<Exception>(() => Storage.CopyFile(Guid.NewGuid().ToString(), newGuid));
         }
 
         [Theory]
@@ -105,11 +106,11 @@ namespace Tests
             String second = Store(storageClass, "second");
             String temp = Storage.GetTempStoragePath();
 
-            Assert.Equal(@"jobs\part.nc", Storage.GetFile(@"jobs\part.nc", first));
+            Assert.Equal(temp + "part.nc", Storage.GetFile(@"jobs\part.nc", first));
             Assert.Equal("first", File.ReadAllText(temp + "part.nc"));
             Storage.GetFile(@"jobs\part.nc", second);
             Assert.Equal("second", File.ReadAllText(temp + "part.nc"));
-            Storage.GetFile(@"jobs\part.nc", first, true);
+            Assert.Equal(temp + @"jobs\part.nc", Storage.GetFile(@"jobs\part.nc", first, true));
             Assert.Equal("first", File.ReadAllText(temp + @"jobs\part.nc"));
 
             Storage.ClearTempStorage();
@@ -218,12 +219,14 @@ namespace Tests
         }
 
         [Fact]
-        public void CloudUploadIntoAMissingBucketStoresNothingAndRaisesNothing()
+        public void CloudUploadIntoAMissingBucketStoresNothingAndAFailedPutThrows()
         {
             Storage.Init(eStorageClass.USE_CLOUD, "no-such-bucket");
             String guid = Guid.NewGuid().ToString();
             Storage.UploadFile(WriteFile("a.nc", "G01"), guid);
             Assert.False(Storage.IsFileExists(guid));
+            Storage.Init(eStorageClass.USE_CLOUD, Bucket);
+            Assert.ThrowsAny<Exception>(() => Storage.UploadFile(WriteFile("b.nc", "G01"), ""));
         }
 
         [Fact]

@@ -101,8 +101,7 @@ namespace NSTrakConnectStorage
         /// <param name="guid">Guid of teh file</param>
         public static String GetFile(String filePath, String guid, Boolean useFullPath = false)
         {
-            // The returned string is the filePath argument as given. The copy itself is written
-            // under GetTempStoragePath().
+            // Returns the path of the copy, which is written under GetTempStoragePath().
             switch (StorageClass)
             {
                 case eStorageClass.USE_CLOUD:

@@ -79,19 +79,23 @@ namespace NSTrakConnectStorage
                 // extension.
                 putRequest.Headers.ContentEncoding = Path.GetExtension(filePath);
 
-                // If the bucket is missing, nothing is uploaded and no error is raised.
+                // If the bucket is missing, nothing is uploaded and no error is raised; the source
+                // file is closed either way.
                 if (s3Client.DoesS3BucketExist(bucketName))
                     s3Client.PutObject(putRequest);
+                else
+                    putRequest.InputStream.Close();
             }
             catch (AmazonS3Exception ex)
             {
-                // Failures are only written to the console. The method returns normally either
-                // way.
+                // Failures are written to the console and rethrown to the caller.
                 Console.WriteLine("Error encountered on server. Message:{0} when writing an object", ex.Message);
+                throw;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Unknown encountered on server. Message:{0} when writing an object", ex.Message);
+                throw;
             }
         }
         
@@ -118,10 +122,12 @@ namespace NSTrakConnectStorage
             catch (AmazonS3Exception ex)
             {
                 Console.WriteLine("Error encountered on server. Message:'{0}' when writing an object", ex.Message);
+                throw;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Unknown encountered on server. Message:'{0}' when writing an object", ex.Message);
+                throw;
             }
         }
 
@@ -156,9 +162,8 @@ namespace NSTrakConnectStorage
                 }
 
                 response.WriteResponseStreamToFile(storagePath);
+                return storagePath;
             }
-
-            return filePath;
         }
 
         /// <summary>

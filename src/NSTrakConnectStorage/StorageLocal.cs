@@ -48,12 +48,14 @@ namespace NSTrakConnectStorage
 
             try
             {
-                // Overwrites an existing stored file with the same guid. Errors are only logged.
+                // Overwrites an existing stored file with the same guid. Errors are logged and
+                // rethrown.
                 File.Copy(filePath, newStoragePath, true);
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Unknown encountered. Message:{0} when writing an object", ex.Message);
+                throw;
             }
         }
 
@@ -74,6 +76,7 @@ namespace NSTrakConnectStorage
             catch (Exception ex)
             {
                 Console.WriteLine("Unknown encountered. Message:'{0}' when writing an object", ex.Message);
+                throw;
             }
         }
 
@@ -103,7 +106,7 @@ namespace NSTrakConnectStorage
             NSGetDirectory.GetDirectory.MakeDirectory(Path.GetDirectoryName(tempPath));
             File.Copy(storagePath, tempPath, true);
 
-            return filePath;
+            return tempPath;
         }
 
         /// <summary>
